@@ -1,0 +1,12 @@
+namespace BELLERIA.Advertisement
+{
+    /// <summary>
+    /// Stored on FDAdUnit and passed to providers.
+    /// </summary>
+    public enum FDAdType
+    {
+        Unknown,
+        Interstitial,
+        RewardedVideo
+    }
+}

@@ -1,0 +1,387 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using UnityEngine;
+
+[DisallowMultipleComponent]
+[AddComponentMenu("")]
+[HideInInspector]
+internal sealed class ImpressionTracker : MonoBehaviour
+{
+	private const float CheckInterval = 0.1f;
+
+	private const int SampleStep = 5;
+
+	private float framesPerSecond;
+
+	private float smoothedDeltaTime;
+
+	private bool impressionDone;
+
+	private CameraView pressView;
+
+	private string label;
+
+	private bool uses2DCollider;
+
+	private bool pressed;
+
+	internal event EventHandler<EventArgs> ImpressionDetected;
+
+	internal event EventHandler<TwoValueEventArgs> Clicked;
+
+	internal float FramesPerSecond => framesPerSecond;
+
+	internal string Label => label;
+
+	public void Start()
+	{
+		smoothedDeltaTime = 0f;
+		impressionDone = false;
+	}
+
+	public void SetLabel(string label)
+	{
+		// Reaching line 55 means neither collider exists, whatever the message says. A Collider2D
+		// alone switches sampling and tap tests to the 2D paths; a 3D Collider always takes the 3D
+		// paths.
+		if (GetComponent<Collider>() == null)
+		{
+			if (GetComponent<Collider2D>() == null)
+			{
+				throw new InvalidOperationException("An object with an AutoImpression script attached should not " + "have both a Collider and a Collider2D.");
+			}
+			uses2DCollider = true;
+		}
+		this.label = label;
+		Renderer component = GetComponent<Renderer>();
+		// Without a Renderer no visibility callbacks arrive, so polling starts at once and never
+		// pauses. With one, polling starts only if already visible; otherwise OnBecameVisible
+		// starts it.
+		if (component == null)
+		{
+			InvokeRepeating("CheckForImpression", 0f, CheckInterval);
+		}
+		else if (component.isVisible)
+		{
+			InvokeRepeating("CheckForImpression", 0f, CheckInterval);
+		}
+	}
+
+	public void Update()
+	{
+		// Exponential moving average with weight 0.1 (CheckInterval reused as the factor). From 0,
+		// a steady 0.02 s frame gives 0.002 after one frame, so FramesPerSecond starts near 500
+		// and settles toward 50.
+		smoothedDeltaTime += (Time.deltaTime - smoothedDeltaTime) * CheckInterval;
+		framesPerSecond = 1f / smoothedDeltaTime;
+		if (Input.GetMouseButtonDown(0))
+		{
+			RayOutcome downOutcome = (uses2DCollider ? CastPointerRay(Input.mousePosition) : CastPhysicsRay(Input.mousePosition));
+			if (downOutcome == RayOutcome.UnobstructedHit)
+			{
+				pressed = true;
+				CameraView view = default(CameraView);
+				view.Position = Input.mousePosition;
+				// Timestamps are in milliseconds of game time.
+				view.Timestamp = Time.time * 1000f;
+				pressView = view;
+			}
+		}
+		if (Input.GetMouseButtonUp(0))
+		{
+			RayOutcome upOutcome = (uses2DCollider ? CastPointerRay(Input.mousePosition) : CastPhysicsRay(Input.mousePosition));
+			// A click needs an unobstructed hit on both press and release. Release always clears
+			// the pressed state.
+			if (pressed && upOutcome == RayOutcome.UnobstructedHit)
+			{
+				CameraView releaseView = default(CameraView);
+				releaseView.Position = Input.mousePosition;
+				releaseView.Timestamp = Time.time * 1000f;
+				RaiseClicked(pressView, releaseView);
+			}
+			pressed = false;
+		}
+	}
+
+	public void OnDestroy()
+	{
+		CancelInvoke();
+	}
+
+	public void OnBecameVisible()
+	{
+		if (!impressionDone)
+		{
+			InvokeRepeating("CheckForImpression", 0f, CheckInterval);
+		}
+	}
+
+	public void OnBecameInvisible()
+	{
+		// Pauses polling while the object is off-camera. It resumes in OnBecameVisible unless an
+		// impression is already done.
+		CancelInvoke();
+	}
+
+	public void MarkImpressionDone()
+	{
+		CancelInvoke();
+		impressionDone = true;
+	}
+
+	internal ObjectMetrics ComputeVisibility()
+	{
+		GameObject gameObject = base.gameObject;
+		ObjectMetrics result = default(ObjectMetrics);
+		Camera cameraOwningObject = ScreenMath.FindCamera();
+		result.ScreenAreaFraction = 0f;
+		result.VisibleFraction = 0f;
+		if (gameObject == null)
+		{
+			return result;
+		}
+		if (gameObject.GetComponent<Collider>() == null && gameObject.GetComponent<Collider2D>() == null)
+		{
+			return result;
+		}
+		Bounds bounds = (uses2DCollider ? gameObject.GetComponent<Collider2D>().bounds : gameObject.GetComponent<Collider>().bounds);
+		Vector3 screenMin = ScreenMath.GetScreenMin(gameObject, cameraOwningObject, bounds);
+		Vector3 screenMax = ScreenMath.GetScreenMax(gameObject, cameraOwningObject, bounds);
+		float num = Math.Max(0f, screenMin.x);
+		float num2 = Math.Max(0f, screenMin.y);
+		float num3 = Math.Min(Screen.width, screenMax.x);
+		float num4 = Math.Min(Screen.height, screenMax.y);
+		// Number of 5-pixel steps across the clipped rectangle. For example, 0..103 wide gives 20.
+		// Zero steps skips sampling and leaves VisibleFraction at 0.
+		int num5 = (int)((num3 - num) / SampleStep);
+		int num6 = (int)((num4 - num2) / SampleStep);
+		if (num5 > 0 && num6 > 0)
+		{
+			result.VisibleFraction = (uses2DCollider ? SampleVisibility2D(num, num3, num2, num4, num5, num6) : SampleVisibility3D(num, num3, num2, num4, num5, num6));
+		}
+		float num7 = 0f;
+		float width = num3 - num;
+		if (width >= 0f)
+		{
+			float height = num4 - num2;
+			if (!(height < 0f))
+			{
+				num7 = width * height;
+			}
+		}
+		// Fraction of the screen covered by the clipped rectangle. For example, 200x100 on
+		// 1000x500 gives 0.04.
+		result.ScreenAreaFraction = num7 / (Screen.width * Screen.height);
+		return result;
+	}
+
+	public RayOutcome CastPointerRay(Vector3 a)
+	{
+		Ray ray = ScreenMath.FindCamera().ScreenPointToRay(a);
+		RaycastHit2D rayIntersection = Physics2D.GetRayIntersection(ray);
+		// Direct 2D hit on this collider: any 3D hit at an equal or shorter distance counts as
+		// covering it.
+		if (rayIntersection.collider != null && rayIntersection.collider == GetComponent<Collider2D>())
+		{
+			RaycastHit hitInfo;
+			bool flag = Physics.Raycast(ray, out hitInfo, float.PositiveInfinity) && rayIntersection.distance >= hitInfo.distance;
+			if (flag)
+			{
+				return RayOutcome.ObstructedHit;
+			}
+			return RayOutcome.UnobstructedHit;
+		}
+		// Some other 2D collider was nearest, but this one is still on the ray further along, so
+		// it is behind something.
+		RaycastHit2D[] rayIntersectionAll = Physics2D.GetRayIntersectionAll(ray);
+		for (int num = 0; num < rayIntersectionAll.Length; num++)
+		{
+			if (rayIntersectionAll[num].collider == GetComponent<Collider2D>())
+			{
+				return RayOutcome.ObstructedHit;
+			}
+		}
+		// Not hit by 2D physics at all; fall back to the UI raycaster.
+		return CastUiRay(a);
+	}
+
+	private RayOutcome CastUiRay(Vector3 a)
+	{
+		GraphicRaycaster componentInParent = GetComponentInParent<GraphicRaycaster>();
+		EventSystem current = EventSystem.current;
+		if (componentInParent == null)
+		{
+			return RayOutcome.Miss;
+		}
+		if (current == null)
+		{
+			return RayOutcome.Miss;
+		}
+		PointerEventData pointerEventData = new PointerEventData(current);
+		pointerEventData.position = a;
+		List<RaycastResult> list = new List<RaycastResult>();
+		componentInParent.Raycast(pointerEventData, list);
+		int num = int.MaxValue;
+		GameObject gameObject = null;
+		bool flag = false;
+		foreach (RaycastResult item in list)
+		{
+			// The lowest depth wins and becomes the candidate top element. The object is
+			// unobstructed only if it is present and also that candidate.
+			if (item.depth < num)
+			{
+				num = item.depth;
+				gameObject = item.gameObject;
+			}
+			if (item.gameObject == base.gameObject)
+			{
+				flag = true;
+			}
+		}
+		if (flag)
+		{
+			if (gameObject == base.gameObject)
+			{
+				return RayOutcome.UnobstructedHit;
+			}
+			return RayOutcome.ObstructedHit;
+		}
+		return RayOutcome.Miss;
+	}
+
+	private float SampleVisibility2D(float a, float b, float x, float y, int ad, int @as)
+	{
+		float num = a;
+		float num2 = x;
+		float num3 = 0f;
+		float num4 = 0f;
+		// Loops include both edges, so a 20-step width casts 21 columns. Misses are left out of
+		// the denominator; if every ray misses, 0/0 gives NaN.
+		while (num <= b)
+		{
+			while (num2 <= y)
+			{
+				RayOutcome outcome = CastPointerRay(new Vector3(num, num2, 0f));
+				if (outcome != RayOutcome.Miss)
+				{
+					num3 += ((outcome != RayOutcome.UnobstructedHit) ? 0 : 1);
+					num4++;
+				}
+				num2 += (float)@as;
+			}
+			num2 = x;
+			num += (float)ad;
+		}
+		return num3 / num4;
+	}
+
+	public RayOutcome CastPhysicsRay(Vector3 a)
+	{
+		Ray ray = ScreenMath.FindCamera().ScreenPointToRay(a);
+		RaycastHit hitInfo;
+		if (Physics.Raycast(ray, out hitInfo, float.PositiveInfinity) && hitInfo.collider == GetComponent<Collider>())
+		{
+			RaycastHit2D rayIntersection = Physics2D.GetRayIntersection(ray);
+			// Any 2D hit at or before the 3D hit point is treated as obstruction.
+			bool flag = rayIntersection.collider != null && rayIntersection.distance <= hitInfo.distance;
+			if (flag)
+			{
+				return RayOutcome.ObstructedHit;
+			}
+			return RayOutcome.UnobstructedHit;
+		}
+		// The scene ray struck something else first, yet this collider still lies on the ray. It
+		// is nevertheless reported as unobstructed.
+		if (base.gameObject.GetComponent<Collider>().Raycast(ray, out hitInfo, float.PositiveInfinity))
+		{
+			return RayOutcome.UnobstructedHit;
+		}
+		return CastUiRay(a);
+	}
+
+	private float SampleVisibility3D(float a, float b, float x, float y, int ad, int @as)
+	{
+		float num = 0f;
+		float num2 = 0f;
+		float num3 = a;
+		while (num3 <= b)
+		{
+			float num4 = x;
+			while (num4 <= y)
+			{
+				RayOutcome outcome = CastPhysicsRay(new Vector3(num3, num4, 0f));
+				if (outcome != RayOutcome.Miss)
+				{
+					num += ((outcome == RayOutcome.UnobstructedHit) ? 1 : 0);
+					num2 += 1f;
+				}
+				num4 += (float)@as;
+			}
+			num3 += (float)ad;
+		}
+		return num / num2;
+	}
+
+	private bool RectOverlapsScreen()
+	{
+		RectTransform component = GetComponent<RectTransform>();
+		Rect rect = new Rect(0f, 0f, Screen.width, Screen.height);
+		Vector2 scaledSize = Vector2.Scale(component.rect.size, component.lossyScale);
+		Vector3 position = component.position;
+		float num = position.x + component.anchoredPosition.x;
+		float num2 = (float)Screen.height - component.position.y - component.anchoredPosition.y;
+		Rect rect2 = new Rect(num, num2, scaledSize.x, scaledSize.y);
+		return rect.Overlaps(rect2);
+	}
+
+	private bool IsOnScreen()
+	{
+		Camera camera = ScreenMath.FindCamera();
+		Plane[] array = GeometryUtility.CalculateFrustumPlanes(camera);
+		Bounds bounds = (uses2DCollider ? GetComponent<Collider2D>().bounds : GetComponent<Collider>().bounds);
+		Vector3 screenMin = ScreenMath.GetScreenMin(base.gameObject, camera, bounds);
+		Vector3 screenMax = ScreenMath.GetScreenMax(base.gameObject, camera, bounds);
+		float num = Math.Min(Screen.width, screenMax.x) - Math.Max(0f, screenMin.x);
+		float num2 = Math.Min(Screen.height, screenMax.y) - Math.Max(0f, screenMin.y);
+		// Both clipped extents must exceed 1% of the screen; for example, more than 10 px on a
+		// 1000 px wide screen.
+		if (!(num > 0.01f * (float)Screen.width))
+		{
+			return false;
+		}
+		if (num2 <= 0.01f * (float)Screen.height)
+		{
+			return false;
+		}
+		// UI elements use a rectangle overlap test; other objects use the camera frustum test
+		// against their bounds.
+		if (ScreenMath.IsUiElement(base.gameObject))
+		{
+			return RectOverlapsScreen();
+		}
+		return GeometryUtility.TestPlanesAABB(array, bounds);
+	}
+
+	private void CheckForImpression()
+	{
+		// Fires on every poll while visible until MarkImpressionDone is called. The event must
+		// have a subscriber, or the invoke throws.
+		if (!impressionDone && IsOnScreen())
+		{
+			ImpressionDetected(this, EventArgs.Empty);
+		}
+	}
+
+	private void RaiseClicked(CameraView a, CameraView b)
+	{
+		TwoValueEventArgs e = new TwoValueEventArgs();
+		// The press is stored as SecondValue and the release as FirstValue. Subscribers depend on
+		// this order.
+		e.SecondValue = a;
+		e.FirstValue = b;
+		Clicked(this, e);
+	}
+}
