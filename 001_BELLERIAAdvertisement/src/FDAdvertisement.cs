@@ -28,6 +28,31 @@ namespace BELLERIA.Advertisement
         protected Dictionary<string, IFDAdProvider> m_Providers = new Dictionary<string, IFDAdProvider>();
         protected Dictionary<FDAdPlacement, IFDAdMediation> m_Placements = new Dictionary<FDAdPlacement, IFDAdMediation>();
 
+        private static volatile FDAdvertisement m_SharedAdvertisement;
+        private static object m_SyncRoot = new object();
+
+        /// <summary>
+        /// Created on first use, in the same way as FDEventDispatcherCenter.SharedCenter.
+        /// </summary>
+        public static FDAdvertisement SharedAdvertisement
+        {
+            get
+            {
+                if (m_SharedAdvertisement == null)
+                {
+                    lock (m_SyncRoot)
+                    {
+                        if (m_SharedAdvertisement == null)
+                        {
+                            m_SharedAdvertisement = new FDAdvertisement();
+                        }
+                    }
+                }
+
+                return m_SharedAdvertisement;
+            }
+        }
+
         #endregion
 
         #region Ctor

@@ -1,10 +1,10 @@
 using UnityEngine;
 
 /// <summary>
-/// default(CameraView) gives Position2 as Vector3.zero and Time as 0.
+/// default(CameraView) gives Position as Vector3.zero and Timestamp as 0.
 /// </summary>
 internal struct CameraView
 {
-    public Vector3 Position2;
-    public float Time;
+    public Vector3 Position;
+    public float Timestamp;
 }

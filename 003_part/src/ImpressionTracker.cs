@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using UnityEngine;
@@ -44,14 +43,14 @@ internal sealed class ImpressionTracker : MonoBehaviour
 
 	public void SetLabel(string label)
 	{
-		// Reaching line 55 means neither collider exists, whatever the message says. A Collider2D
+		// Reaching line 55 means neither collider exists. A Collider2D
 		// alone switches sampling and tap tests to the 2D paths; a 3D Collider always takes the 3D
 		// paths.
 		if (GetComponent<Collider>() == null)
 		{
 			if (GetComponent<Collider2D>() == null)
 			{
-				throw new InvalidOperationException("An object with an AutoImpression script attached should not " + "have both a Collider and a Collider2D.");
+				throw new InvalidOperationException("An object with an AutoImpression script attached should " + "have a Collider or a Collider2D.");
 			}
 			uses2DCollider = true;
 		}
@@ -293,11 +292,11 @@ internal sealed class ImpressionTracker : MonoBehaviour
 			}
 			return RayOutcome.UnobstructedHit;
 		}
-		// The scene ray struck something else first, yet this collider still lies on the ray. It
-		// is nevertheless reported as unobstructed.
+		// The scene ray struck something else first, yet this collider still lies on the ray, so
+		// it is behind something.
 		if (base.gameObject.GetComponent<Collider>().Raycast(ray, out hitInfo, float.PositiveInfinity))
 		{
-			return RayOutcome.UnobstructedHit;
+			return RayOutcome.ObstructedHit;
 		}
 		return CastUiRay(a);
 	}

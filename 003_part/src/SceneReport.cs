@@ -6,9 +6,9 @@ internal static class SceneReport {
     public static Dictionary<string, string> BuildPositionDelta(CameraView elementA, CameraView elementB) {
         return new Dictionary<string, string>
         {
-            { "left_difference", ScreenMath.Round(elementB.m_GlobalBounds.x).ToString() },
-            { "top_difference", ScreenMath.Round(elementB.m_GlobalBounds.y).ToString() },
-            { "z_index_difference",  (elementB.m_ZIndex - elementA.m_ZIndex).ToString() }
+            { "left_difference", ScreenMath.Round(elementB.Position.x - elementA.Position.x).ToString() },
+            { "top_difference", ScreenMath.Round(elementB.Position.y - elementA.Position.y).ToString() },
+            { "z_index_difference",  (elementB.Position.z - elementA.Position.z).ToString() }
         };
     }
 
@@ -19,10 +19,10 @@ internal static class SceneReport {
 
         var localBoundsDict = new Dictionary<string, string>
         {
-            { "local_x", ScreenMath.Round(localOffset.m_GlobalBounds.x).ToString() },
-            { "local_y", ScreenMath.Round(localOffset.m_GlobalBounds.y).ToString() },
-            { "x", ScreenMath.Round(globalOffset.m_GlobalBounds.x).ToString() },
-            { "y", ScreenMath.Round(globalOffset.m_GlobalBounds.y).ToString() },
+            { "local_x", ScreenMath.Round(localOffset.Position.x).ToString() },
+            { "local_y", ScreenMath.Round(localOffset.Position.y).ToString() },
+            { "x", ScreenMath.Round(globalOffset.Position.x).ToString() },
+            { "y", ScreenMath.Round(globalOffset.Position.y).ToString() },
             { "unit", "px" }
         };
         data.Add("bounds", localBoundsDict);
@@ -74,8 +74,8 @@ internal static class SceneReport {
         metrics = component.ComputeVisibility();
         // Floats are turned into strings with the current culture, so the decimal separator
         // follows the device locale.
-        data.Add("visibility", metrics.Visibility.ToString());
-        data.Add("coverage", metrics.Coverage.ToString());
+        data.Add("visibility", metrics.VisibleFraction.ToString());
+        data.Add("coverage", metrics.ScreenAreaFraction.ToString());
 
         // An alpha of -1 means the element has no Renderer.
         alpha = -1;
@@ -110,7 +110,7 @@ internal static class SceneReport {
             return data;
         }
 
-        viewCamera = ScreenMath.GetCamera();
+        viewCamera = ScreenMath.FindCamera();
         // When both collider types exist, the 3D Collider's bounds are used.
         bounds = notColliderComponent ? element.GetComponent<Collider2D>().bounds : element.GetComponent<Collider>().bounds;
 
@@ -152,7 +152,7 @@ internal static class SceneReport {
             return data;
         }
 
-        viewCamera = ScreenMath.GetCamera();
+        viewCamera = ScreenMath.FindCamera();
         bounds = notColliderComponent ? element.GetComponent<Collider2D>().bounds : element.GetComponent<Collider>().bounds;
 
         screenSpaceMin = ScreenMath.GetScreenMin(element, viewCamera, bounds);
