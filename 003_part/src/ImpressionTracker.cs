@@ -43,9 +43,8 @@ internal sealed class ImpressionTracker : MonoBehaviour
 
 	public void SetLabel(string label)
 	{
-		// Reaching line 55 means neither collider exists. A Collider2D
-		// alone switches sampling and tap tests to the 2D paths; a 3D Collider always takes the 3D
-		// paths.
+		// Reaching line 55 means neither collider exists. A Collider2D alone switches sampling and
+		// tap tests to the 2D paths; a 3D Collider always takes the 3D paths.
 		if (GetComponent<Collider>() == null)
 		{
 			if (GetComponent<Collider2D>() == null)
