@@ -98,13 +98,14 @@ public class TrackerTests
         Scene.New();
         var log = new List<string>();
         var tracker = Track(Scene.Object3D("back", Scene.Box(100, 100, 200, 100, 10)), "back", log);
-        Scene.Object3D("front", Scene.Box(100, 100, 100, 100, 5));
+        Scene.Object3D("strip", Scene.Box(110, 100, 20, 100, 5));
         Scene.Frames(1);
-        Scene.Click(new Vector3(150, 120, 0), new Vector3(150, 120, 0));
+        Scene.Click(new Vector3(120, 120, 0), new Vector3(120, 120, 0));
         Assert.Empty(Clicks(log));
         ObjectMetrics metrics = tracker.ComputeVisibility();
         Assert.Equal(0.04f, metrics.ScreenAreaFraction);
-        Assert.Equal(0.5f, metrics.VisibleFraction);
+        // Sampled every 5 px: 41 columns, of which x = 110..130 (5) are behind the strip.
+        Assert.Equal(36f / 41f, metrics.VisibleFraction);
     }
 
     [Fact]
@@ -118,7 +119,8 @@ public class TrackerTests
         new GameObject("cover").AddComponent<Collider2D>().bounds = Scene.Box(100, 100, 100, 100, 5);
         Scene.Frames(2);
         Assert.Contains("impression", log);
-        Assert.Equal(0.5f, tracker.ComputeVisibility().VisibleFraction);
+        // 41 columns, of which x = 100..200 (21) are behind the cover.
+        Assert.Equal(20f / 41f, tracker.ComputeVisibility().VisibleFraction);
         Scene.Click(new Vector3(250, 150, 0), new Vector3(250, 150, 0));
         Scene.Click(new Vector3(150, 150, 0), new Vector3(150, 150, 0));
         Assert.Single(Clicks(log), entry => entry.StartsWith("click 250,150"));
@@ -144,7 +146,8 @@ public class TrackerTests
         coverRect.rect = new Rect(0, 0, 102, 100);
         Scene.Frames(2);
         Assert.Contains("impression", log);
-        Assert.Equal(0.4f, tracker.ComputeVisibility().VisibleFraction);
+        // The rectangle leaves out its far edges, so 40 columns hit it; x = 100..200 (21) are covered.
+        Assert.Equal(19f / 40f, tracker.ComputeVisibility().VisibleFraction);
     }
 
     [Fact]

@@ -158,7 +158,7 @@ internal sealed class ImpressionTracker : MonoBehaviour
 		int num6 = (int)((num4 - num2) / SampleStep);
 		if (num5 > 0 && num6 > 0)
 		{
-			result.VisibleFraction = (uses2DCollider ? SampleVisibility2D(num, num3, num2, num4, num5, num6) : SampleVisibility3D(num, num3, num2, num4, num5, num6));
+			result.VisibleFraction = (uses2DCollider ? SampleVisibility2D(num, num3, num2, num4, SampleStep, SampleStep) : SampleVisibility3D(num, num3, num2, num4, SampleStep, SampleStep));
 		}
 		float num7 = 0f;
 		float width = num3 - num;
