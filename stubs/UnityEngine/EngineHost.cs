@@ -21,11 +21,21 @@ namespace UnityEngine
 
         internal static IEnumerable<T> All<T>() where T : Component => scene.SelectMany(gameObject => gameObject.components.OfType<T>());
 
-        /// <summary>Calls a script's method by name, public or private, as the engine does.</summary>
+        /// <summary>
+        /// Calls a script's method by name, public or private, as the engine does; what it throws is
+        /// logged to the standard error stream and the frame goes on.
+        /// </summary>
         internal static void Send(MonoBehaviour behaviour, string method, params object[] args)
         {
             MethodInfo info = behaviour.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            info?.Invoke(behaviour, BindingFlags.DoNotWrapExceptions, null, args, null);
+            try
+            {
+                info?.Invoke(behaviour, BindingFlags.DoNotWrapExceptions, null, args, null);
+            }
+            catch (System.Exception exception)
+            {
+                System.Console.Error.WriteLine(exception);
+            }
         }
 
         /// <summary>Loads an empty scene: only the objects kept by DontDestroyOnLoad stay.</summary>
