@@ -67,6 +67,28 @@ public class AdvertisementTests
         public override IFDAdUnitEntity CreateAdEntity(FDAdUnit unit) => Unit = new PauseRecordingUnit(this, unit);
     }
 
+    private sealed class FailingUnit : FDAdUnitEntityBase
+    {
+        public FailingUnit(IFDAdProvider provider, FDAdUnit unit) : base(provider, unit)
+        {
+        }
+
+        protected override void LoadAd()
+        {
+            base.LoadAd();
+            FailToLoadAd();
+        }
+    }
+
+    private sealed class FailingProvider : FDAdProvider
+    {
+        public FailingProvider() : base("failing")
+        {
+        }
+
+        public override IFDAdUnitEntity CreateAdEntity(FDAdUnit unit) => new FailingUnit(this, unit);
+    }
+
     private static readonly FDAdvertisement Ads = FDAdvertisement.SharedAdvertisement;
     private static readonly IFDAdProvider TestNetwork = AddTestNetwork();
 
@@ -161,6 +183,19 @@ public class AdvertisementTests
         var unfilled = new Recorder();
         Ads.Show(placement, unfilled, 5);
         Assert.Equal(new[] { "failed NoFill" }, unfilled.Wait());
+    }
+
+    [Fact]
+    public void AUnitWhoseLoadFailsAtOnceLoadsAgainWhenShown()
+    {
+        var provider = new FailingProvider();
+        Ads.AddProvider(provider);
+        FDAdPlacement placement = Placement("failing", Target("failing"));
+        provider.AddUnit(FDAdUnit.Create(placement, provider.Provider, "failing-unit", FDAdType.Interstitial));
+        Ads.Cache(placement);
+        var recorder = new Recorder();
+        Ads.Show(placement, recorder, 0);
+        Assert.Equal(new[] { "failed NoFill" }, recorder.Wait());
     }
 
     [Fact]

@@ -42,8 +42,8 @@ namespace BELLERIA.Advertisement
             if (!m_IsAdLoading && !m_IsAdPlaying && !HasAd())
             {
                 System.Console.WriteLine("[BELLERIA:Ad] Start loading ad: " + m_AdUnit.Identifier);
-                LoadAd();
                 m_IsAdLoading = true;
+                LoadAd();
             }
         }
 
