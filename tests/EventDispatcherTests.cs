@@ -94,6 +94,25 @@ public class EventDispatcherTests
     }
 
     [Fact]
+    public void AnOverlapEventWaitsForItsDependenciesWhichMayFinishBeforeItIsDispatched()
+    {
+        center.AddCategory(new FDEventCategory("other"));
+        IFDEvent blocker = Send("blocker", FDEventType.Queue, "other");
+        IFDEvent waiting = Make("waiting", FDEventType.Overlap);
+        waiting.AddDependency(blocker);
+        center.Dispatch("main", waiting);
+        Assert.Equal(new[] { "blocker" }, log);
+        blocker.Finish();
+        Assert.Equal(new[] { "blocker", "waiting" }, log);
+        IFDEvent done = Send("done", FDEventType.Queue, "other");
+        IFDEvent late = Make("late", FDEventType.Overlap);
+        late.AddDependency(done);
+        done.Finish();
+        center.Dispatch("main", late);
+        Assert.Equal(new[] { "blocker", "waiting", "done", "late" }, log);
+    }
+
+    [Fact]
     public void AnEventNotReadyAtTheHeadHoldsQueuedEventsButNotTheOverlapsBehindIt()
     {
         center.AddCategory(new FDEventCategory("other"));

@@ -89,12 +89,13 @@ namespace BELLERIA.EventDispatcher
         }
 
         /// <summary>
-        /// Asks the category to try again only when the last dependency has finished.
+        /// Asks the category to try again only when the last dependency has finished; an event not
+        /// yet dispatched has no category and is started by its Dispatch.
         /// </summary>
         private void HandleEventDidFinish(IFDEvent e)
         {
             e.EventDidFinish -= new FDEventHandler(HandleEventDidFinish);
-            if (IsReady)
+            if (IsReady && Category != null)
             {
                 Category.ExecuteNext();
             }

@@ -103,11 +103,11 @@ namespace BELLERIA.EventDispatcher
                     ExecuteNext();
                     break;
                 case FDEventType.Overlap:
-                    // When overlap events cannot start now, the new one is placed after any
-                    // overlap events already at the head of the queue. For example, with [Overlap,
-                    // Overlap, Queue] it is inserted at index 2, so overlap events are launched
-                    // together ahead of queued ones.
-                    if (m_IndependentIsExecuting || HasDependencies)
+                    // When overlap events cannot start now, or the new one still waits on its own
+                    // dependencies, it is placed after any overlap events already at the head of
+                    // the queue. For example, with [Overlap, Overlap, Queue] it is inserted at
+                    // index 2, so overlap events are launched together ahead of queued ones.
+                    if (m_IndependentIsExecuting || HasDependencies || !e.IsReady)
                     {
                         var index = 0;
                         for (; index < m_UnExecutedEvents.Count; index ++)

@@ -113,11 +113,12 @@ namespace BELLERIA.EventDispatcher
         }
         
         /// <summary>
-        /// Called by the category when an event finishes; it frees the tag for reuse.
+        /// Called by the category when an event finishes; it frees the tag for reuse when this is
+        /// the event recorded under it.
         /// </summary>
         public void Finish(IFDEvent e)
         {
-            if (!string.IsNullOrEmpty(e.Tag))
+            if (!string.IsNullOrEmpty(e.Tag) && GetEventByTag(e.Tag) == e)
             {
                 m_EventsWithTag.Remove(e.Tag);
             }
