@@ -134,6 +134,8 @@ public class TrackerTests
         var canvas = new GameObject("canvas");
         canvas.AddComponent<GraphicRaycaster>();
         var log = new List<string>();
+        var background = new GameObject("background") { parent = canvas };
+        background.AddComponent<RectTransform>().rect = new Rect(0, 0, 1000, 500);
         var button = Scene.Object3D("button", Scene.Box(100, 100, 200, 100, -10));
         button.parent = canvas;
         RectTransform rect = button.AddComponent<RectTransform>();
@@ -146,7 +148,8 @@ public class TrackerTests
         coverRect.rect = new Rect(0, 0, 102, 100);
         Scene.Frames(2);
         Assert.Contains("impression", log);
-        // The rectangle leaves out its far edges, so 40 columns hit it; x = 100..200 (21) are covered.
+        // The rectangle leaves out its far edges, so 40 columns hit it; x = 100..200 (21) are under
+        // the cover, drawn after it, and none under the background, drawn before it.
         Assert.Equal(19f / 40f, tracker.ComputeVisibility().VisibleFraction);
     }
 

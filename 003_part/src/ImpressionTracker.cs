@@ -222,14 +222,14 @@ internal sealed class ImpressionTracker : MonoBehaviour
 		pointerEventData.position = a;
 		List<RaycastResult> list = new List<RaycastResult>();
 		componentInParent.Raycast(pointerEventData, list);
-		int num = int.MaxValue;
+		int num = int.MinValue;
 		GameObject gameObject = null;
 		bool flag = false;
 		foreach (RaycastResult item in list)
 		{
-			// The lowest depth wins and becomes the candidate top element. The object is
-			// unobstructed only if it is present and also that candidate.
-			if (item.depth < num)
+			// The highest depth, drawn last, wins and becomes the candidate top element. The object
+			// is unobstructed only if it is present and also that candidate.
+			if (item.depth > num)
 			{
 				num = item.depth;
 				gameObject = item.gameObject;

@@ -19,7 +19,7 @@ namespace UnityEngine.EventSystems
         }
     }
 
-    /// <summary>depth: the element's z, so the element nearest the camera has the lowest.</summary>
+    /// <summary>depth: the element's draw order; the one drawn last, on top, has the highest.</summary>
     public struct RaycastResult
     {
         public GameObject gameObject;
@@ -35,19 +35,21 @@ namespace UnityEngine.UI
     {
         /// <summary>
         /// Every object below this one whose RectTransform's screen rectangle (its position plus its
-        /// scaled rect) holds the pointer.
+        /// scaled rect) holds the pointer. Elements are drawn in the order they were made.
         /// </summary>
         public void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList)
         {
+            int depth = 0;
             foreach (RectTransform element in EngineHost.All<RectTransform>())
             {
+                depth++;
                 float left = element.position.x + element.rect.x * element.lossyScale.x;
                 float bottom = element.position.y + element.rect.y * element.lossyScale.y;
                 bool holdsPointer = eventData.position.x >= left && eventData.position.x < left + element.rect.width * element.lossyScale.x
                     && eventData.position.y >= bottom && eventData.position.y < bottom + element.rect.height * element.lossyScale.y;
                 if (holdsPointer && IsBelow(element.gameObject))
                 {
-                    resultAppendList.Add(new RaycastResult { gameObject = element.gameObject, depth = (int)element.position.z });
+                    resultAppendList.Add(new RaycastResult { gameObject = element.gameObject, depth = depth });
                 }
             }
         }
