@@ -134,7 +134,7 @@ internal sealed class ImpressionTracker : MonoBehaviour
 	{
 		GameObject gameObject = base.gameObject;
 		ObjectMetrics result = default(ObjectMetrics);
-		Camera cameraOwningObject = ScreenMath.FindCamera();
+		Camera camera = ScreenMath.FindCamera();
 		result.ScreenAreaFraction = 0f;
 		result.VisibleFraction = 0f;
 		if (gameObject == null)
@@ -146,33 +146,33 @@ internal sealed class ImpressionTracker : MonoBehaviour
 			return result;
 		}
 		Bounds bounds = (uses2DCollider ? gameObject.GetComponent<Collider2D>().bounds : gameObject.GetComponent<Collider>().bounds);
-		Vector3 screenMin = ScreenMath.GetScreenMin(gameObject, cameraOwningObject, bounds);
-		Vector3 screenMax = ScreenMath.GetScreenMax(gameObject, cameraOwningObject, bounds);
-		float num = Math.Max(0f, screenMin.x);
-		float num2 = Math.Max(0f, screenMin.y);
-		float num3 = Math.Min(Screen.width, screenMax.x);
-		float num4 = Math.Min(Screen.height, screenMax.y);
+		Vector3 screenMin = ScreenMath.GetScreenMin(gameObject, camera, bounds);
+		Vector3 screenMax = ScreenMath.GetScreenMax(gameObject, camera, bounds);
+		float minX = Math.Max(0f, screenMin.x);
+		float minY = Math.Max(0f, screenMin.y);
+		float maxX = Math.Min(Screen.width, screenMax.x);
+		float maxY = Math.Min(Screen.height, screenMax.y);
 		// Number of 5-pixel steps across the clipped rectangle. For example, 0..103 wide gives 20.
 		// Zero steps skips sampling and leaves VisibleFraction at 0.
-		int num5 = (int)((num3 - num) / SampleStep);
-		int num6 = (int)((num4 - num2) / SampleStep);
-		if (num5 > 0 && num6 > 0)
+		int columns = (int)((maxX - minX) / SampleStep);
+		int rows = (int)((maxY - minY) / SampleStep);
+		if (columns > 0 && rows > 0)
 		{
-			result.VisibleFraction = (uses2DCollider ? SampleVisibility2D(num, num3, num2, num4, SampleStep, SampleStep) : SampleVisibility3D(num, num3, num2, num4, SampleStep, SampleStep));
+			result.VisibleFraction = (uses2DCollider ? SampleVisibility2D(minX, maxX, minY, maxY, SampleStep, SampleStep) : SampleVisibility3D(minX, maxX, minY, maxY, SampleStep, SampleStep));
 		}
-		float num7 = 0f;
-		float width = num3 - num;
+		float area = 0f;
+		float width = maxX - minX;
 		if (width >= 0f)
 		{
-			float height = num4 - num2;
+			float height = maxY - minY;
 			if (!(height < 0f))
 			{
-				num7 = width * height;
+				area = width * height;
 			}
 		}
 		// Fraction of the screen covered by the clipped rectangle. For example, 200x100 on
 		// 1000x500 gives 0.04.
-		result.ScreenAreaFraction = num7 / (Screen.width * Screen.height);
+		result.ScreenAreaFraction = area / (Screen.width * Screen.height);
 		return result;
 	}
 
@@ -250,30 +250,30 @@ internal sealed class ImpressionTracker : MonoBehaviour
 		return RayOutcome.Miss;
 	}
 
-	private float SampleVisibility2D(float a, float b, float x, float y, int ad, int @as)
+	private float SampleVisibility2D(float minX, float maxX, float minY, float maxY, int stepX, int stepY)
 	{
-		float num = a;
-		float num2 = x;
-		float num3 = 0f;
-		float num4 = 0f;
+		float x = minX;
+		float y = minY;
+		float hits = 0f;
+		float samples = 0f;
 		// Loops include both edges, so a 20-step width casts 21 columns. Misses are left out of
 		// the denominator; if every ray misses, 0/0 gives NaN.
-		while (num <= b)
+		while (x <= maxX)
 		{
-			while (num2 <= y)
+			while (y <= maxY)
 			{
-				RayOutcome outcome = CastPointerRay(new Vector3(num, num2, 0f));
+				RayOutcome outcome = CastPointerRay(new Vector3(x, y, 0f));
 				if (outcome != RayOutcome.Miss)
 				{
-					num3 += ((outcome != RayOutcome.UnobstructedHit) ? 0 : 1);
-					num4++;
+					hits += ((outcome != RayOutcome.UnobstructedHit) ? 0 : 1);
+					samples++;
 				}
-				num2 += (float)@as;
+				y += stepY;
 			}
-			num2 = x;
-			num += (float)ad;
+			y = minY;
+			x += stepX;
 		}
-		return num3 / num4;
+		return hits / samples;
 	}
 
 	public RayOutcome CastPhysicsRay(Vector3 a)
@@ -300,27 +300,27 @@ internal sealed class ImpressionTracker : MonoBehaviour
 		return CastUiRay(a);
 	}
 
-	private float SampleVisibility3D(float a, float b, float x, float y, int ad, int @as)
+	private float SampleVisibility3D(float minX, float maxX, float minY, float maxY, int stepX, int stepY)
 	{
-		float num = 0f;
-		float num2 = 0f;
-		float num3 = a;
-		while (num3 <= b)
+		float hits = 0f;
+		float samples = 0f;
+		float x = minX;
+		while (x <= maxX)
 		{
-			float num4 = x;
-			while (num4 <= y)
+			float y = minY;
+			while (y <= maxY)
 			{
-				RayOutcome outcome = CastPhysicsRay(new Vector3(num3, num4, 0f));
+				RayOutcome outcome = CastPhysicsRay(new Vector3(x, y, 0f));
 				if (outcome != RayOutcome.Miss)
 				{
-					num += ((outcome == RayOutcome.UnobstructedHit) ? 1 : 0);
-					num2 += 1f;
+					hits += ((outcome == RayOutcome.UnobstructedHit) ? 1 : 0);
+					samples += 1f;
 				}
-				num4 += (float)@as;
+				y += stepY;
 			}
-			num3 += (float)ad;
+			x += stepX;
 		}
-		return num / num2;
+		return hits / samples;
 	}
 
 	private bool RectOverlapsScreen()
