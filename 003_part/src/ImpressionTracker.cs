@@ -54,15 +54,15 @@ internal sealed class ImpressionTracker : MonoBehaviour
 			uses2DCollider = true;
 		}
 		this.label = label;
-		Renderer component = GetComponent<Renderer>();
+		Renderer renderer = GetComponent<Renderer>();
 		// Without a Renderer no visibility callbacks arrive, so polling starts at once and never
 		// pauses. With one, polling starts only if already visible; otherwise OnBecameVisible
 		// starts it.
-		if (component == null)
+		if (renderer == null)
 		{
 			InvokeRepeating("CheckForImpression", 0f, CheckInterval);
 		}
-		else if (component.isVisible)
+		else if (renderer.isVisible)
 		{
 			InvokeRepeating("CheckForImpression", 0f, CheckInterval);
 		}
@@ -176,17 +176,17 @@ internal sealed class ImpressionTracker : MonoBehaviour
 		return result;
 	}
 
-	public RayOutcome CastPointerRay(Vector3 a)
+	public RayOutcome CastPointerRay(Vector3 screenPoint)
 	{
-		Ray ray = ScreenMath.FindCamera().ScreenPointToRay(a);
+		Ray ray = ScreenMath.FindCamera().ScreenPointToRay(screenPoint);
 		RaycastHit2D rayIntersection = Physics2D.GetRayIntersection(ray);
 		// Direct 2D hit on this collider: any 3D hit at an equal or shorter distance counts as
 		// covering it.
 		if (rayIntersection.collider != null && rayIntersection.collider == GetComponent<Collider2D>())
 		{
 			RaycastHit hitInfo;
-			bool flag = Physics.Raycast(ray, out hitInfo, float.PositiveInfinity) && rayIntersection.distance >= hitInfo.distance;
-			if (flag)
+			bool obstructed = Physics.Raycast(ray, out hitInfo, float.PositiveInfinity) && rayIntersection.distance >= hitInfo.distance;
+			if (obstructed)
 			{
 				return RayOutcome.ObstructedHit;
 			}
@@ -195,53 +195,53 @@ internal sealed class ImpressionTracker : MonoBehaviour
 		// Some other 2D collider was nearest, but this one is still on the ray further along, so
 		// it is behind something.
 		RaycastHit2D[] rayIntersectionAll = Physics2D.GetRayIntersectionAll(ray);
-		for (int num = 0; num < rayIntersectionAll.Length; num++)
+		for (int i = 0; i < rayIntersectionAll.Length; i++)
 		{
-			if (rayIntersectionAll[num].collider == GetComponent<Collider2D>())
+			if (rayIntersectionAll[i].collider == GetComponent<Collider2D>())
 			{
 				return RayOutcome.ObstructedHit;
 			}
 		}
 		// Not hit by 2D physics at all; fall back to the UI raycaster.
-		return CastUiRay(a);
+		return CastUiRay(screenPoint);
 	}
 
-	private RayOutcome CastUiRay(Vector3 a)
+	private RayOutcome CastUiRay(Vector3 screenPoint)
 	{
-		GraphicRaycaster componentInParent = GetComponentInParent<GraphicRaycaster>();
-		EventSystem current = EventSystem.current;
-		if (componentInParent == null)
+		GraphicRaycaster raycaster = GetComponentInParent<GraphicRaycaster>();
+		EventSystem eventSystem = EventSystem.current;
+		if (raycaster == null)
 		{
 			return RayOutcome.Miss;
 		}
-		if (current == null)
+		if (eventSystem == null)
 		{
 			return RayOutcome.Miss;
 		}
-		PointerEventData pointerEventData = new PointerEventData(current);
-		pointerEventData.position = a;
-		List<RaycastResult> list = new List<RaycastResult>();
-		componentInParent.Raycast(pointerEventData, list);
-		int num = int.MinValue;
-		GameObject gameObject = null;
-		bool flag = false;
-		foreach (RaycastResult item in list)
+		PointerEventData pointerEventData = new PointerEventData(eventSystem);
+		pointerEventData.position = screenPoint;
+		List<RaycastResult> results = new List<RaycastResult>();
+		raycaster.Raycast(pointerEventData, results);
+		int topDepth = int.MinValue;
+		GameObject topObject = null;
+		bool found = false;
+		foreach (RaycastResult item in results)
 		{
 			// The highest depth, drawn last, wins and becomes the candidate top element. The object
 			// is unobstructed only if it is present and also that candidate.
-			if (item.depth > num)
+			if (item.depth > topDepth)
 			{
-				num = item.depth;
-				gameObject = item.gameObject;
+				topDepth = item.depth;
+				topObject = item.gameObject;
 			}
 			if (item.gameObject == base.gameObject)
 			{
-				flag = true;
+				found = true;
 			}
 		}
-		if (flag)
+		if (found)
 		{
-			if (gameObject == base.gameObject)
+			if (topObject == base.gameObject)
 			{
 				return RayOutcome.UnobstructedHit;
 			}
@@ -276,16 +276,16 @@ internal sealed class ImpressionTracker : MonoBehaviour
 		return hits / samples;
 	}
 
-	public RayOutcome CastPhysicsRay(Vector3 a)
+	public RayOutcome CastPhysicsRay(Vector3 screenPoint)
 	{
-		Ray ray = ScreenMath.FindCamera().ScreenPointToRay(a);
+		Ray ray = ScreenMath.FindCamera().ScreenPointToRay(screenPoint);
 		RaycastHit hitInfo;
 		if (Physics.Raycast(ray, out hitInfo, float.PositiveInfinity) && hitInfo.collider == GetComponent<Collider>())
 		{
 			RaycastHit2D rayIntersection = Physics2D.GetRayIntersection(ray);
 			// Any 2D hit at or before the 3D hit point is treated as obstruction.
-			bool flag = rayIntersection.collider != null && rayIntersection.distance <= hitInfo.distance;
-			if (flag)
+			bool obstructed = rayIntersection.collider != null && rayIntersection.distance <= hitInfo.distance;
+			if (obstructed)
 			{
 				return RayOutcome.ObstructedHit;
 			}
@@ -297,7 +297,7 @@ internal sealed class ImpressionTracker : MonoBehaviour
 		{
 			return RayOutcome.ObstructedHit;
 		}
-		return CastUiRay(a);
+		return CastUiRay(screenPoint);
 	}
 
 	private float SampleVisibility3D(float minX, float maxX, float minY, float maxY, int stepX, int stepY)
@@ -325,32 +325,32 @@ internal sealed class ImpressionTracker : MonoBehaviour
 
 	private bool RectOverlapsScreen()
 	{
-		RectTransform component = GetComponent<RectTransform>();
-		Rect rect = new Rect(0f, 0f, Screen.width, Screen.height);
-		Vector2 scaledSize = Vector2.Scale(component.rect.size, component.lossyScale);
-		Vector3 position = component.position;
-		float num = position.x + component.anchoredPosition.x;
-		float num2 = (float)Screen.height - component.position.y - component.anchoredPosition.y;
-		Rect rect2 = new Rect(num, num2, scaledSize.x, scaledSize.y);
-		return rect.Overlaps(rect2);
+		RectTransform rectTransform = GetComponent<RectTransform>();
+		Rect screenRect = new Rect(0f, 0f, Screen.width, Screen.height);
+		Vector2 scaledSize = Vector2.Scale(rectTransform.rect.size, rectTransform.lossyScale);
+		Vector3 position = rectTransform.position;
+		float left = position.x + rectTransform.anchoredPosition.x;
+		float top = (float)Screen.height - rectTransform.position.y - rectTransform.anchoredPosition.y;
+		Rect elementRect = new Rect(left, top, scaledSize.x, scaledSize.y);
+		return screenRect.Overlaps(elementRect);
 	}
 
 	private bool IsOnScreen()
 	{
 		Camera camera = ScreenMath.FindCamera();
-		Plane[] array = GeometryUtility.CalculateFrustumPlanes(camera);
+		Plane[] frustumPlanes = GeometryUtility.CalculateFrustumPlanes(camera);
 		Bounds bounds = (uses2DCollider ? GetComponent<Collider2D>().bounds : GetComponent<Collider>().bounds);
 		Vector3 screenMin = ScreenMath.GetScreenMin(base.gameObject, camera, bounds);
 		Vector3 screenMax = ScreenMath.GetScreenMax(base.gameObject, camera, bounds);
-		float num = Math.Min(Screen.width, screenMax.x) - Math.Max(0f, screenMin.x);
-		float num2 = Math.Min(Screen.height, screenMax.y) - Math.Max(0f, screenMin.y);
+		float visibleWidth = Math.Min(Screen.width, screenMax.x) - Math.Max(0f, screenMin.x);
+		float visibleHeight = Math.Min(Screen.height, screenMax.y) - Math.Max(0f, screenMin.y);
 		// Both clipped extents must exceed 1% of the screen; for example, more than 10 px on a
 		// 1000 px wide screen.
-		if (!(num > 0.01f * (float)Screen.width))
+		if (!(visibleWidth > 0.01f * (float)Screen.width))
 		{
 			return false;
 		}
-		if (num2 <= 0.01f * (float)Screen.height)
+		if (visibleHeight <= 0.01f * (float)Screen.height)
 		{
 			return false;
 		}
@@ -360,7 +360,7 @@ internal sealed class ImpressionTracker : MonoBehaviour
 		{
 			return RectOverlapsScreen();
 		}
-		return GeometryUtility.TestPlanesAABB(array, bounds);
+		return GeometryUtility.TestPlanesAABB(frustumPlanes, bounds);
 	}
 
 	private void CheckForImpression()
@@ -373,13 +373,13 @@ internal sealed class ImpressionTracker : MonoBehaviour
 		}
 	}
 
-	private void RaiseClicked(CameraView a, CameraView b)
+	private void RaiseClicked(CameraView press, CameraView release)
 	{
 		TwoValueEventArgs e = new TwoValueEventArgs();
 		// The press is stored as SecondValue and the release as FirstValue. Subscribers depend on
 		// this order.
-		e.SecondValue = a;
-		e.FirstValue = b;
+		e.SecondValue = press;
+		e.FirstValue = release;
 		Clicked(this, e);
 	}
 }
