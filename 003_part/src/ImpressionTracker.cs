@@ -43,13 +43,13 @@ internal sealed class ImpressionTracker : MonoBehaviour
 
 	public void SetLabel(string label)
 	{
-		// Reaching line 55 means neither collider exists. A Collider2D alone switches sampling and
-		// tap tests to the 2D paths; a 3D Collider always takes the 3D paths.
+		// Reaching the throw means neither collider exists. A Collider2D alone switches sampling
+		// and tap tests to the 2D paths; a 3D Collider always takes the 3D paths.
 		if (GetComponent<Collider>() == null)
 		{
 			if (GetComponent<Collider2D>() == null)
 			{
-				throw new InvalidOperationException("An object with an AutoImpression script attached should " + "have a Collider or a Collider2D.");
+				throw new InvalidOperationException("An object with an AutoImpression script attached should have a Collider or a Collider2D.");
 			}
 			uses2DCollider = true;
 		}
@@ -132,7 +132,6 @@ internal sealed class ImpressionTracker : MonoBehaviour
 
 	internal ObjectMetrics ComputeVisibility()
 	{
-		GameObject gameObject = base.gameObject;
 		ObjectMetrics result = default(ObjectMetrics);
 		Camera camera = ScreenMath.FindCamera();
 		result.ScreenAreaFraction = 0f;
@@ -328,9 +327,8 @@ internal sealed class ImpressionTracker : MonoBehaviour
 		RectTransform rectTransform = GetComponent<RectTransform>();
 		Rect screenRect = new Rect(0f, 0f, Screen.width, Screen.height);
 		Vector2 scaledSize = Vector2.Scale(rectTransform.rect.size, rectTransform.lossyScale);
-		Vector3 position = rectTransform.position;
-		float left = position.x + rectTransform.anchoredPosition.x;
-		float top = (float)Screen.height - rectTransform.position.y - rectTransform.anchoredPosition.y;
+		float left = rectTransform.position.x + rectTransform.anchoredPosition.x;
+		float top = Screen.height - rectTransform.position.y - rectTransform.anchoredPosition.y;
 		Rect elementRect = new Rect(left, top, scaledSize.x, scaledSize.y);
 		return screenRect.Overlaps(elementRect);
 	}
@@ -346,11 +344,11 @@ internal sealed class ImpressionTracker : MonoBehaviour
 		float visibleHeight = Math.Min(Screen.height, screenMax.y) - Math.Max(0f, screenMin.y);
 		// Both clipped extents must exceed 1% of the screen; for example, more than 10 px on a
 		// 1000 px wide screen.
-		if (!(visibleWidth > 0.01f * (float)Screen.width))
+		if (!(visibleWidth > 0.01f * Screen.width))
 		{
 			return false;
 		}
-		if (visibleHeight <= 0.01f * (float)Screen.height)
+		if (visibleHeight <= 0.01f * Screen.height)
 		{
 			return false;
 		}

@@ -160,8 +160,8 @@ internal static class SceneReport {
 
         // Each side is clamped to the screen before subtracting. Example: with Screen.width 800,
         // min.x -50 and max.x 100 give a width of 100.
-        widthInScreenSpace = Math.Min((float)Screen.width, screenSpaceMax.x) - Math.Max(0f, screenSpaceMin.x);
-        heightInScreenSpace = Math.Min((float)Screen.height, screenSpaceMax.y) - Math.Max(0f, screenSpaceMin.y);
+        widthInScreenSpace = Math.Min(Screen.width, screenSpaceMax.x) - Math.Max(0f, screenSpaceMin.x);
+        heightInScreenSpace = Math.Min(Screen.height, screenSpaceMax.y) - Math.Max(0f, screenSpaceMin.y);
 
         // If either extent is zero or negative, the element is off screen, so both extents become
         // 0 together.
