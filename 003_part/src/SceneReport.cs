@@ -34,14 +34,14 @@ internal static class SceneReport {
         return report;
     }
 
-    public static Dictionary<string, object> BuildSummary(ImpressionTracker a, List<ImpressionTracker> b) {
+    public static Dictionary<string, object> BuildSummary(ImpressionTracker element, List<ImpressionTracker> allComponents) {
         Dictionary<string, string> meta = new Dictionary<string, string>();
         Dictionary<string, object> root = new Dictionary<string, object>();
 
         meta.Add("engine", "unity");
-        meta.Add("fps", a.FramesPerSecond.ToString());
+        meta.Add("fps", element.FramesPerSecond.ToString());
         root.Add("meta", meta);
-        root.Add("components", BuildComponents(b));
+        root.Add("components", BuildComponents(allComponents));
 
         return root;
     }
